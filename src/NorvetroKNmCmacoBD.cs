@@ -285,14 +285,18 @@ namespace KNmCmacoBD
         }
 
         /// <summary>
-        /// This replaces the channel and stores the values so that InicializaServer can recreate
-        /// the same endpoint later.
+        /// This aborts and replaces the channel and stores the values so that InicializaServer can
+        /// recreate the same endpoint later.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
 
+            if (this.com != null)
+            {
+                ((IClientChannel)this.com).Abort();
+            }
             com = new ServiceWrapper<ServiceReference.IKNmCmacoWCF>(valueA, valueB).Channel;
         }
 

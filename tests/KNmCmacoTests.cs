@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
@@ -73,6 +74,10 @@ namespace Tests
 
             Assert.Equal(1, client.ProgramLogin(new object[] { "", "clave" }, out data, out error));
             Assert.Equal("Usuario requerido", error);
+
+            IClientChannel first = (IClientChannel)typeof(KNmCmaco).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+            client.Set_Appserver(address, Service);
+            Assert.Equal(CommunicationState.Closed, first.State);
         }
 
         [Fact]
