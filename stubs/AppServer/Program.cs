@@ -40,7 +40,7 @@ namespace AppServer
 
         static void Print(string operation, params object[] values)
         {
-            Console.WriteLine(operation + " " + string.Join(" ", values.Select(Format)));
+            Console.WriteLine(string.Join(" ", new[] { operation }.Concat(values.Select(Format))));
         }
 
         static string Format(object value)
