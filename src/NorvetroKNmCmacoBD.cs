@@ -428,10 +428,9 @@ namespace KNmCmacoBD
         {
             try
             { 
-                object[] pArQryParams1 = (object[])pArrPrograma;
-                object[] d;
-                com.BuscarPathProgramaArreglo(pArQryParams1, pStParams, pStTipUsua, pStCodUsua, out d);
-                pDataOUT = d;
+                object[] salida;
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out salida);
+                pDataOUT = salida;
             }
             catch (FaultException e)
             {
@@ -455,9 +454,7 @@ namespace KNmCmacoBD
         {
             try
             {
-                object[] pArQryParams1 = (object[])pDataIN;
-                int result = com.GenerarRMT(pArQryParams1);
-                return result;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -481,8 +478,7 @@ namespace KNmCmacoBD
         {
             try
             {
-                object[] pArQryParams1 = (object[])pDataIN;
-                com.AsignaEmpresa(pArQryParams1);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -510,10 +506,9 @@ namespace KNmCmacoBD
         {
             try
             {
-                object[] pArQryParams1 = (object[])pDataIN;
-                object[] a;
-                int result = com.EjecutarSQL(pArQryParams1, out a, out pStError);
-                pDataOUT = a;
+                object[] salida;
+                int result = com.EjecutarSQL((object[])pDataIN, out salida, out pStError);
+                pDataOUT = salida;
                 return result;
             }
             catch (FaultException e)
@@ -524,20 +519,18 @@ namespace KNmCmacoBD
             {
                 this.InicializaServer();
 
-                object[] pArQryParams1 = (object[])pDataIN;
-                object[] a;
-                int result = com.EjecutarSQL(pArQryParams1, out a, out pStError);
-                pDataOUT = a;
+                object[] salida;
+                int result = com.EjecutarSQL((object[])pDataIN, out salida, out pStError);
+                pDataOUT = salida;
                 return result;
             }
             catch (TimeoutException te)
             {
                 this.InicializaServer();
 
-                object[] pArQryParams1 = (object[])pDataIN;
-                object[] a;
-                int result = com.EjecutarSQL(pArQryParams1, out a, out pStError);
-                pDataOUT = a;
+                object[] salida;
+                int result = com.EjecutarSQL((object[])pDataIN, out salida, out pStError);
+                pDataOUT = salida;
                 return result;
             }
             catch (Exception e)
