@@ -46,10 +46,6 @@ namespace KNmCmacoBD
             {
                 throw new COMException(g_Txterror);
             }
-            else
-            {
-                return;
-            }
         }
 
         /// <summary>
@@ -104,7 +100,7 @@ namespace KNmCmacoBD
             }
 
             object[] pArQryParams1;
-            if (Params is object[] && !(Params is System.DBNull)){
+            if (Params is object[]){
                 pArQryParams1 = (object[])Params;
             }else{
                 pArQryParams1 = new object[1];
